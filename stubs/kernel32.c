@@ -86,17 +86,19 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
     FILE *f = fopen(Path, "wb");
     Find(text, section, key, &keyLine, &keyEnd, &sectionEnd);
     at = keyLine ? keyLine : sectionEnd ? sectionEnd : text + strlen(text);
-    if (f)
+    if (!f)
     {
-        fwrite(text, 1, at - text, f);
-        if (at > text && at[-1] != '\n')
-            fputc('\n', f);
-        if (!sectionEnd)
-            fprintf(f, "[%s]\n", section);
-        fprintf(f, "%s=%s\n", key, value);
-        fputs(keyLine ? keyEnd : at, f);
-        fclose(f);
+        free(text);
+        return 0;
     }
+    fwrite(text, 1, at - text, f);
+    if (at > text && at[-1] != '\n')
+        fputc('\n', f);
+    if (!sectionEnd)
+        fprintf(f, "[%s]\n", section);
+    fprintf(f, "%s=%s\n", key, value);
+    fputs(keyLine ? keyEnd : at, f);
+    fclose(f);
     free(text);
-    return f ? 1 : 0;
+    return 1;
 }
