@@ -32,7 +32,7 @@ namespace AutoFolderMirror
             StringBuilder temp = new StringBuilder(255);
             // The buffer holds 255 characters, so longer values come back truncated; a missing key
             // returns an empty string.
-            int i = GetPrivateProfileString(section, key, "", temp, 255, path);
+            GetPrivateProfileString(section, key, "", temp, 255, path);
             return temp.ToString();
         }
 
