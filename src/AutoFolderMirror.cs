@@ -19,7 +19,7 @@ namespace AutoFolderMirror
         /// The default INI sits beside the executable, so writing requires write access to that
         /// folder.
         /// </summary>
-        public string IniFile = (Application.StartupPath + "\\Config.ini");
+        public string IniFile = Application.StartupPath + "\\Config.ini";
         public string path;
 
         public IniHelp(string FilePath = "")
