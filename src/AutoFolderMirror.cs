@@ -83,10 +83,8 @@ namespace AutoFolderMirror
             {
                 var _SourceDirectoryInfo = new DirectoryInfo(SourceDirPath);
 
-                // The {0:x} format has no effect on a string argument, so the name is source name,
-                // "-克隆-", then the timestamp as yyyy-MM-ddHHmmss, e.g. "Docs-克隆-2024-05-0113045 9"
-                // style with no separator between date and time.
-                var _dirName = _SourceDirectoryInfo.Name + "-克隆-" + string.Format("{0:x}", DateTime.Now.ToString("yyyy-MM-ddHHmmss"));
+                // No separator between date and time, e.g. "Docs-克隆-2024-05-01130459".
+                var _dirName = _SourceDirectoryInfo.Name + "-克隆-" + DateTime.Now.ToString("yyyy-MM-ddHHmmss");
                 return Path.Combine(TargetBaseDirPath, _dirName);
             }
         }
